@@ -1,0 +1,11 @@
+namespace HAUtility.HAFileInterface
+{
+    /// <summary>
+    /// Tells whether this side runs as server or client.
+    /// </summary>
+    public enum HA_SERVICE_TYPE
+    {
+        SERVER = 0,
+        CLIENT = 1,
+    }
+}
