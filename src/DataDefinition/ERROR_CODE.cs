@@ -80,5 +80,8 @@ namespace HAUtility.DataDefinition
         // 경고 : 서비스 중지
         // RedisDown 경고
         ERROR_1005 = 2005,
+
+        ERROR_2002 = 3002,
+        ERROR_2005 = 3005,
     }
 }

@@ -9,6 +9,7 @@ namespace HAUtility.DataDefinition
         WAIT,
         OK,
         APPROVAL,
-        ERROR
+        ERROR,
+        SIGNAL
     }
 }

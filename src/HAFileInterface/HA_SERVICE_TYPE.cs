@@ -5,7 +5,7 @@ namespace HAUtility.HAFileInterface
     /// </summary>
     public enum HA_SERVICE_TYPE
     {
-        SERVER = 0,
-        CLIENT = 1,
+        SERVER_SERVICE = 0,
+        CLIENT_SERVICE = 1,
     }
 }

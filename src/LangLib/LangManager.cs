@@ -24,9 +24,6 @@ namespace HAUtility.LangLib
 
         public static void SetLanguage(string language)
         {
-            if (string.Compare(currentLanguage, language, true) == 0)
-                return;
-
             if (string.IsNullOrEmpty(language))
             {
                 if (string.IsNullOrEmpty(currentLanguage))
@@ -34,6 +31,9 @@ namespace HAUtility.LangLib
                 else
                     return;
             }
+
+            if (string.Compare(currentLanguage, language, true) == 0)
+                return;
 
             MultilingualOperation.Language = language;
             currentLanguage = language;

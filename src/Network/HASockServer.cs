@@ -25,7 +25,7 @@ namespace HAUtility.Network
 		/// This one error field is shared by all clients, so it holds whichever failure happened
 		/// last.
 		/// </summary>
-		protected HASockError m_enSockError = HASockError.SOCK_ERROR_OK;
+		protected HASockError m_enSockError = HASockError.SOCK_ERROR_NULL;
         protected object m_lock = new object();
         protected bool m_bStarted = false;
 

@@ -341,9 +341,10 @@ namespace HAUtility.Redis {
 				tcpIp.SetSocketOption( SocketOptionLevel.Socket, SocketOptionName.DontLinger, false );
 
 				IAsyncResult asyncResult = tcpIp.BeginConnect( ip, port, null, null );
-				// Waits at most 100 ms for the connect; the socket is closed right after either
-				// way, so this tests the port and does not keep a connection.
-				retVal = asyncResult.AsyncWaitHandle.WaitOne( 100, true );
+				// Waits at most 100 ms for the connect, which must have succeeded: a refused one
+				// also ends the wait. The socket is closed right after either way, so this tests
+				// the port and does not keep a connection.
+				retVal = asyncResult.AsyncWaitHandle.WaitOne( 100, true ) && tcpIp.Connected;
 			} catch(Exception e) {
 				log.Error( string.Format("[RedisPublish] ConnectTest : exception e - {0}", e.Message) );
 			} finally {

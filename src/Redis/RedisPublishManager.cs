@@ -106,6 +106,7 @@ namespace HAUtility.Redis
 
                 redisPublisher = new RedisPublisher(this.redisAddress, this.redisPort, errorCallback);
                 redisPublisher.Start();
+                MessageManageTimer = new Timer(PublishManageTimerFunc, null, publish_timeout_ms, publish_timeout_ms);
 
                 UpdateFinalStatus(ModuleStatus.Started);
             }
