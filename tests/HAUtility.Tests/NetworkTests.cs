@@ -59,6 +59,11 @@ namespace HAUtility.Tests
                 Assert.Equal(NetworkConfigurator.NIC_STATUS.DOWN, reported);
                 Assert.False(monitor.StopNICMonitorThread());
                 Assert.False(monitor.isNICMonitorThreadStart);
+
+                // The thread has ended: the adapter coming back up is no longer reported.
+                changed.Reset();
+                Ip("link set " + PEER + " up");
+                Assert.False(changed.WaitOne(1500));
             });
         }
 
