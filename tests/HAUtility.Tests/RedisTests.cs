@@ -111,7 +111,7 @@ namespace HAUtility.Tests
                 Assert.Equal("serverB", reply.PublisherAddress);
                 Assert.Equal("serverA", reply.ConsumerAddress);
                 Assert.Equal(RESPONSE_TYPE.OK, reply.MessageResponse.ResponseType);
-                Assert.Equal(2, atB.Count);
+                Assert.True(TestSupport.WaitUntil(() => atB.Count == 2));
 
                 Assert.True(TestSupport.WaitUntil(() => errors.Any(e => e.errorType == ERROR_CODE.ERROR_0017), 7000));
                 Thread.Sleep(500);
