@@ -18,7 +18,7 @@ namespace SSM
         private int lastUID = 0;
 
         public List<EventMessageStubModel> Events { get; } = new List<EventMessageStubModel>();
-        public string ServerGuid { get; private set; }
+        private string serverGuid;
         public int RestartCount { get; private set; }
 
         public SSMStandIn(int port)
@@ -107,10 +107,10 @@ namespace SSM
                     Events.Add(StubXml.Read<EventMessageStubModel>(request));
                     return 200;
                 case "GET /V1/server/guid":
-                    response = StubXml.Write(ServerGuid ?? string.Empty);
+                    response = StubXml.Write(serverGuid ?? string.Empty);
                     return 200;
                 case "PUT /V1/server/guid":
-                    ServerGuid = StubXml.Read<string>(request);
+                    serverGuid = StubXml.Read<string>(request);
                     return 200;
                 case "PUT /V1/server/restart":
                     // A restarting server drops every session.
