@@ -58,8 +58,9 @@ namespace HAUtility.Network
 			// Otherwise restarting would fail with the address already in use.
 			StopServer();
 
-            // Incase TCP connect not allowed
-            nPort = 7676;
+            // With no port given here or to the constructor, the fixed port 7676 is used.
+            if (nPort == 0 && m_nPort == 0)
+                nPort = 7676;
             if (nPort != 0)
 			    m_nPort = nPort;
 
@@ -70,9 +71,9 @@ namespace HAUtility.Network
 					m_tcpListener = new TcpListener(IPAddress.Any, m_nPort);
 					log.Debug(string.Format("[HASockServer] StartServer : TcpListener Start - {0}", m_nPort));
 					m_tcpListener.Start();
-					// The server itself is passed as the async state, because DoAcceptCallback
-					// reads the server from AsyncState rather than from this.
-					m_tcpListener.BeginAcceptTcpClient(new AsyncCallback(DoAcceptCallback), this);
+					// The listener is passed as the async state, so that DoAcceptCallback ends the
+					// accept on the listener that began it, even after a restart replaced it.
+					m_tcpListener.BeginAcceptTcpClient(new AsyncCallback(DoAcceptCallback), m_tcpListener);
 				}
 			}
 			catch (Exception e)
@@ -114,16 +115,18 @@ namespace HAUtility.Network
         public void DoAcceptCallback(IAsyncResult ar)
 		{
 			// Get the listener that handles the client request.
-			HASockServer serverSocket = (HASockServer)ar.AsyncState;
-			if (serverSocket == null) return;
+			TcpListener listener = (TcpListener)ar.AsyncState;
+			HASockServer serverSocket = this;
+			if (listener == null) return;
 
 			string strClientID = null;
 
 			lock (serverSocket.m_lock)
 			{
                 // StopServer clears or closes the listener, but a pending accept still completes.
-                // A null or unbound listener is treated as shutdown, and no new accept is started.
-                if (serverSocket.m_tcpListener == null || serverSocket.m_tcpListener.Server == null || !serverSocket.m_tcpListener.Server.IsBound)
+                // A null, unbound or replaced listener is treated as shutdown, and no new accept is
+                // started on it.
+                if (serverSocket.m_tcpListener != listener || listener.Server == null || !listener.Server.IsBound)
                 {
                     Console.WriteLine("Client disconnected completed");
 					if (OnDisconnected != null)
@@ -131,8 +134,6 @@ namespace HAUtility.Network
                     return;
                 }
 
-
-                TcpListener listener = serverSocket.m_tcpListener;
 
 				// End the pending asynchronous accept.
 				try
@@ -156,6 +157,7 @@ namespace HAUtility.Network
                             m_enSockError = HASockError.SOCK_ERROR_DISCONNECTED_REMOTE_CLOSE;
                             if (OnDisconnected != null)
                                 OnDisconnected(m_enSockError);
+                            listener.BeginAcceptTcpClient(new AsyncCallback(DoAcceptCallback), listener);
                             return;
                         }
                         if (tcpStream.CanRead)
@@ -179,6 +181,7 @@ namespace HAUtility.Network
                                 m_enSockError = HASockError.SOCK_ERROR_DISCONNECTED_REMOTE_CLOSE;
                                 if (OnDisconnected != null)
                                     OnDisconnected(m_enSockError);
+                                listener.BeginAcceptTcpClient(new AsyncCallback(DoAcceptCallback), listener);
                                 return;
                             }
                         }
@@ -189,6 +192,7 @@ namespace HAUtility.Network
                             m_enSockError = HASockError.SOCK_ERROR_DISCONNECTED_REMOTE_CLOSE;
                             if (OnDisconnected != null)
                                 OnDisconnected(m_enSockError);
+                            listener.BeginAcceptTcpClient(new AsyncCallback(DoAcceptCallback), listener);
                             return;
                         }
 					}
@@ -200,6 +204,7 @@ namespace HAUtility.Network
 					m_enSockError = HASockError.SOCK_ERROR_DISCONNECTED_CLIENT_CORRUPT;
 					if(OnDisconnected != null)
 						OnDisconnected(m_enSockError);
+					listener.BeginAcceptTcpClient(new AsyncCallback(DoAcceptCallback), listener);
 					return;
 				}
                 catch(ObjectDisposedException)
@@ -210,10 +215,10 @@ namespace HAUtility.Network
 
 				Console.WriteLine("Client connected completed");
 
-	            // A new accept is started only on this success path. Every failure branch above
-	            // returns, which ends accepting until StartServer is called again.
+	            // A new accept is started after every client, whether it connected or failed above.
+	            // Only a stopped or replaced listener ends accepting.
 	            listener.BeginAcceptTcpClient(
-		            new AsyncCallback(DoAcceptCallback), serverSocket);
+		            new AsyncCallback(DoAcceptCallback), listener);
 			}
 		}
 
@@ -251,6 +256,7 @@ namespace HAUtility.Network
                 Console.WriteLine("Disconnected: Error {0}", e.ToString());
                 if (OnDisconnected != null)
                     OnDisconnected(m_enSockError);
+                return;
             }
 
 			int read = 0;
@@ -266,6 +272,7 @@ namespace HAUtility.Network
                 Console.WriteLine("Disconnected: Error {0}", e.ToString());
                 if (OnDisconnected != null)
                     OnDisconnected(m_enSockError);
+                return;
             }
 
 

@@ -191,13 +191,14 @@ namespace HAUtility.Network
                             // previous status.
                             if (currPair.Key == backupPair.Key && currPair.Value != backupPair.Value)
                             {
-                                if (NICStatusChangedHandler != null)
+                                OnNICStatusChangeEventHandler handler = NICStatusChangedHandler;
+                                if (handler != null)
                                 {
                                     log.Debug(string.Format("[NetworkStatusMonitor] NICMonitor : Network Status Changed({0}) - {1} -> {2}", currPair.Key, backupPair.Value, currPair.Value));
                                     // Handlers run on this monitor thread; an exception from a
                                     // handler skips the backup refresh, so the same change is
                                     // reported again on the next pass.
-                                    NICStatusChangedHandler(currPair.Value);
+                                    handler(currPair.Value);
                                 }
                             }
                         }

@@ -87,17 +87,19 @@ namespace HAUtility.Tests
             string receivedID = null;
             string receivedText = null;
             ManualResetEvent received = new ManualResetEvent(false);
-            HASockServer server = new HASockServer(0, (id, buffer, length) =>
+            int port = TestSupport.FreePort();
+            HASockServer server = new HASockServer(port, (id, buffer, length) =>
             {
                 receivedID = id;
                 receivedText = Encoding.ASCII.GetString(buffer, 0, length);
                 received.Set();
             }, error => { });
 
+            // The port given to the constructor is the one listened on.
             Assert.True(server.StartServer());
             try
             {
-                using (TcpClient client = new TcpClient("127.0.0.1", 7676))
+                using (TcpClient client = new TcpClient("127.0.0.1", port))
                 {
                     NetworkStream stream = client.GetStream();
                     stream.Write(Encoding.ASCII.GetBytes("hello"), 0, 5);
@@ -111,6 +113,17 @@ namespace HAUtility.Tests
                     Assert.Equal("back", Encoding.ASCII.GetString(reply));
 
                     Assert.False(server.Send("no-such-client", reply));
+                }
+
+                // Restarted on another port, the server takes clients there.
+                int otherPort = TestSupport.FreePort();
+                Assert.True(server.StartServer(otherPort));
+                received.Reset();
+                using (TcpClient client = new TcpClient("127.0.0.1", otherPort))
+                {
+                    client.GetStream().Write(Encoding.ASCII.GetBytes("again"), 0, 5);
+                    Assert.True(received.WaitOne(5000));
+                    Assert.Equal("again", receivedText);
                 }
             }
             finally
