@@ -115,20 +115,31 @@ namespace HAUtility.Redis
                 {
                     Task.Factory.StartNew(() =>
                     {
-                        // add subscription delegates ...
-                        subscription.OnSubscribe = (subscribedChannel) =>
+                        try
                         {
-                            OnSubscribe(subscribedChannel);
-                        };
-                        subscription.OnUnSubscribe = (unSubscribedChannel) =>
+                            // add subscription delegates ...
+                            subscription.OnSubscribe = (subscribedChannel) =>
+                            {
+                                OnSubscribe(subscribedChannel);
+                            };
+                            subscription.OnUnSubscribe = (unSubscribedChannel) =>
+                            {
+                                OnUnSubscribe(unSubscribedChannel);
+                            };
+                            subscription.OnMessage = (receivedChannel, receivedMessage) =>
+                            {
+                                OnMessage(receivedChannel, receivedMessage);
+                            };
+                            subscription.SubscribeToChannels(listenersDB.Keys.ToArray());
+                        }
+                        catch (Exception ex)
                         {
-                            OnUnSubscribe(unSubscribedChannel);
-                        };
-                        subscription.OnMessage = (receivedChannel, receivedMessage) =>
-                        {
-                            OnMessage(receivedChannel, receivedMessage);
-                        };
-                        subscription.SubscribeToChannels(listenersDB.Keys.ToArray());
+                            // The server can't be reached or refuses the password: reported like a
+                            // failed Start, so a later Start tries again.
+                            Status = ModuleStatus.Error;
+                            log.Error(string.Format("[RedisConsumer] Start : SubscribeToChannels Exception - {0}", ex.Message));
+                            OnErrorStatus.Invoke(new ErrorInfo(ERROR_CODE.ERROR_0020, ErrorMessageType.STRING, ex.Message + "\n" + ex.StackTrace));
+                        }
                     });
                 }
                 catch (Exception ex)
@@ -153,49 +164,53 @@ namespace HAUtility.Redis
 
                 Task.Factory.StartNew(() =>
                 {
-                    if (subscription != null)
+                    // Under listenerLocker, so a restart by AddSubscription or Start waits until the
+                    // old client is released and the listeners are deleted.
+                    lock (listenerLocker)
                     {
-                        try
+                        if (subscription != null)
                         {
-                            subscription.UnSubscribeFromAllChannels();
-                            subscription.Dispose();
-                            subscription = null;
-                            log.Debug("[RedisConsumer] Stop(1/4) : Consumer Subscription Stopped");
+                            try
+                            {
+                                subscription.UnSubscribeFromAllChannels();
+                                subscription.Dispose();
+                                subscription = null;
+                                log.Debug("[RedisConsumer] Stop(1/4) : Consumer Subscription Stopped");
+                            }
+                            catch (Exception ex)
+                            {
+                                log.Error(string.Format("[RedisConsumer] Stop(1/4) : Consumer Subscription Stop Exception - {0}", ex.Message));
+                            }
                         }
-                        catch (Exception ex)
-                        {
-                            log.Error(string.Format("[RedisConsumer] Stop(1/4) : Consumer Subscription Stop Exception - {0}", ex.Message));
-                        }
-                    }
 
-                    if (consumer != null)
-                    {
-                        try
+                        if (consumer != null)
                         {
-                            consumer.Dispose();
-                            consumer = null;
-                            log.Debug("[RedisConsumer] Stop(2/4) : Consumer Stopped");
+                            try
+                            {
+                                consumer.Dispose();
+                                consumer = null;
+                                log.Debug("[RedisConsumer] Stop(2/4) : Consumer Stopped");
+                            }
+                            catch (Exception ex)
+                            {
+                                log.Error(string.Format("[RedisConsumer] Stop(2/4) : Consumer Stop Exception - {0}", ex.Message));
+                            }
                         }
-                        catch (Exception ex)
-                        {
-                            log.Error(string.Format("[RedisConsumer] Stop(2/4) : Consumer Stop Exception - {0}", ex.Message));
-                        }
-                    }
 
-                    if (listenersDB != null && listenersDB.Count > 0)
-                    {
-                        try
+                        if (listenersDB != null && listenersDB.Count > 0)
                         {
-                            listenersDB.Clear();
-                            listenersDB = null;
-                            log.Debug("[RedisConsumer] Stop(3/4) : Delete listeners");
+                            try
+                            {
+                                listenersDB.Clear();
+                                log.Debug("[RedisConsumer] Stop(3/4) : Delete listeners");
+                            }
+                            catch (Exception ex)
+                            {
+                                log.Error(string.Format("[RedisConsumer] Stop(3/4) : Delete listeners Exception - {0}", ex.Message));
+                            }
                         }
-                        catch (Exception ex)
-                        {
-                            log.Error(string.Format("[RedisConsumer] Stop(3/4) : Delete listeners Exception - {0}", ex.Message));
-                        }
+                        log.Debug("[RedisConsumer] Stop(4/4) : RedisConsumer is Stopped");
                     }
-                    log.Debug("[RedisConsumer] Stop(4/4) : RedisConsumer is Stopped");
                 });
             }
         }
@@ -233,21 +248,35 @@ namespace HAUtility.Redis
         void OnUnSubscribe(string channel)
         {
             log.Info(string.Format("////////////////////////OnUnSubscribe Is OK////////////////////////"));
-            log.Info(string.Format("[RedisConsumer] OnUnSubscribe: {0} / subscriptionCount - {1}", channel, subscription.SubscriptionCount));
+            // Stop may already have released the subscription while this callback runs.
+            IRedisSubscription current = subscription;
+            log.Info(string.Format("[RedisConsumer] OnUnSubscribe: {0} / subscriptionCount - {1}", channel, current == null ? 0 : current.SubscriptionCount));
             Status = ModuleStatus.Stopped;  //Very Very Very Very Very Last change Status
         }
 
         void OnMessage(string channel, string message)
         {
-            ((dynamic)listenersDB[channel]).NotifyMessage(message);
+            // The listener is looked up under listenerLocker, because Stop and Dispose clear the
+            // listeners on another thread; a channel no longer listened to is passed over.
+            object listener = null;
+            lock (listenerLocker)
+            {
+                if (listenersDB != null) { listenersDB.TryGetValue(channel, out listener); }
+            }
+            if (listener != null) { ((dynamic)listener).NotifyMessage(message); }
         }
 
         public void Dispose()
         {
-            if (listenersDB != null)
+            // A started consumer is stopped first, so its subscription and connection are released.
+            Stop();
+            lock (listenerLocker)
             {
-                listenersDB.Clear();
-                listenersDB = null;
+                if (listenersDB != null)
+                {
+                    listenersDB.Clear();
+                    listenersDB = null;
+                }
             }
         }
     }

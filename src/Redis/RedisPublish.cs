@@ -37,8 +37,8 @@ namespace HAUtility.Redis {
 	}
 
 	/// <summary>
-	/// Wraps one broker client. Every method except PublishOnly runs under redisLockObj, so Start,
-	/// Stop and publishes never overlap.
+	/// Wraps one broker client. Every method runs under redisLockObj, so Start, Stop and publishes
+	/// never overlap.
 	/// </summary>
 	public sealed class RedisPublisher
 	{
@@ -171,25 +171,27 @@ namespace HAUtility.Redis {
 		}
 
 		/// <summary>
-		/// Takes no lock, so it can run at the same time as Start, Stop or Publish on the same
-		/// client. It returns true only when zero subscribers received the message, and on failure
-		/// it does not stop the publisher or raise the error callback.
+		/// Returns true when at least one subscriber received the message. On failure it does not
+		/// stop the publisher or raise the error callback.
 		/// </summary>
 		public bool PublishOnly<T>(string channel, T message) {
-			if(this.Status != ModuleStatus.Started)
+			lock(this.redisLockObj)
 			{
-				log.Debug("[RedisPublisher] PublishOnly : RedisPublisher is not started, End Publish ");
-				return false;
-			}
+				if(this.Status != ModuleStatus.Started)
+				{
+					log.Debug("[RedisPublisher] PublishOnly : RedisPublisher is not started, End Publish ");
+					return false;
+				}
 
-			try
-			{	
-				return this.publisher.PublishMessage(channel, TypeSerializer.SerializeToString<T>(message)) == 0 ? true : false;
-			}
-			catch(Exception e)
-			{
-				log.Error(string.Format("[RedisPublish] createPublisher : exception - e1 {0}\n{1}", e.Message, e.StackTrace));
-				return false;
+				try
+				{	
+					return this.publisher.PublishMessage(channel, TypeSerializer.SerializeToString<T>(message)) > 0 ? true : false;
+				}
+				catch(Exception e)
+				{
+					log.Error(string.Format("[RedisPublish] createPublisher : exception - e1 {0}\n{1}", e.Message, e.StackTrace));
+					return false;
+				}
 			}
 		}
 

@@ -113,16 +113,15 @@ namespace HAUtility.Redis
             catch (Exception e)
             {
                 Status = ModuleStatus.Error;
+                log.Error(string.Format("[RedisPublishManager] Start : Exception - {0}", e.Message));
                 if (this.errorCallback != null) {
-                    log.Error(string.Format("[RedisPublishManager] Start : Exception - {0}", e.Message));
                     this.errorCallback(new ErrorInfo(ERROR_CODE.ERROR_0003, ErrorMessageType.STRING, e.Message));
                 }
             }
         }
 
         /// <summary>
-        /// Stopping from Error still goes on and calls redisPublisher.Stop, which throws if Start
-        /// failed before redisPublisher was assigned.
+        /// Stopping from Error still goes on, and stops redisPublisher when Start had created it.
         /// </summary>
         public void Stop()
         {
@@ -133,15 +132,18 @@ namespace HAUtility.Redis
             Status = ModuleStatus.Stopping;
 
             // Each pending timer is disposed before the table is dropped, so no timeout callback
-            // fires afterward against a cleared entry.
-            if (publishMessagesWithTimeoutDB != null && publishMessagesWithTimeoutDB.Count > 0) {
-                foreach (KeyValuePair<string, RedisMessageInfo> kvp in publishMessagesWithTimeoutDB) {
-                    if (kvp.Value.timeoutTimer != null) { kvp.Value.timeoutTimer.Dispose(); kvp.Value.timeoutTimer = null; }
+            // fires afterward against a cleared entry. The table is taken under lockPublishMessage,
+            // like every other use of it.
+            lock (lockPublishMessage) {
+                if (publishMessagesWithTimeoutDB != null && publishMessagesWithTimeoutDB.Count > 0) {
+                    foreach (KeyValuePair<string, RedisMessageInfo> kvp in publishMessagesWithTimeoutDB) {
+                        if (kvp.Value.timeoutTimer != null) { kvp.Value.timeoutTimer.Dispose(); kvp.Value.timeoutTimer = null; }
+                    }
+                    publishMessagesWithTimeoutDB.Clear();
                 }
-                publishMessagesWithTimeoutDB.Clear();
-            }
 
-            publishMessagesWithTimeoutDB = null;
+                publishMessagesWithTimeoutDB = null;
+            }
 
             if (this.MessageManageTimer != null) {
                 // Halt the timer before disposing it so no further callbacks are queued.
@@ -149,7 +151,7 @@ namespace HAUtility.Redis
                 if (this.MessageManageTimer != null) { MessageManageTimer.Dispose(); MessageManageTimer = null; }
             }
 
-            this.redisPublisher.Stop();
+            if (this.redisPublisher != null) { this.redisPublisher.Stop(); }
 
             UpdateFinalStatus(ModuleStatus.Stopped);
         }
@@ -256,11 +258,10 @@ namespace HAUtility.Redis
 
                             publishMessagesWithTimeoutDB.Remove(redisMessageInfo.redis_message.Id);
                         }
-                        if (this.errorCallback != null)
+                        // temp is only set when TryGetValue found the Id. An entry that a reply
+                        // already cleared has not timed out, so nothing is reported.
+                        if (temp != null && this.errorCallback != null)
                         {
-                            // temp is only assigned when TryGetValue found the Id. If the entry
-                            // was already cleared, temp is null, and the resulting exception is
-                            // reported as ERROR_0003.
                             this.errorCallback(new ErrorInfo(ERROR_CODE.ERROR_0017, ErrorMessageType.REDIS_MESSAGE, temp.redis_message));
                         }
                     }
@@ -452,12 +453,15 @@ namespace HAUtility.Redis
                 {
                     try
                     {
-                        // A duplicate Id keeps the first entry. The new info's timer is still
-                        // armed, and when it fires the callback finds the first entry under that
-                        // Id and treats it as timed out.
+                        // A duplicate Id keeps the first entry and its timer. The new info's timer is
+                        // disposed, so TimeoutTimerStart below does not arm it.
                         if (!this.publishMessagesWithTimeoutDB.ContainsKey(redis_message.Id))
                         {
                             this.publishMessagesWithTimeoutDB.Add(redis_message.Id, redisMessageInfo);
+                        }
+                        else
+                        {
+                            redisMessageInfo.TimeoutTimerStop();
                         }
                     }
                     catch (Exception e)
@@ -597,10 +601,11 @@ namespace HAUtility.Redis
 
         #region Dispose
         /// <summary>
-        /// Clears pending entries without disposing their timers, unlike Stop.
+        /// Stops first, which disposes the pending entries' timers and the manage timer.
         /// </summary>
         public void Dispose()
         {
+            Stop();
             if (this.publishMessagesWithTimeoutDB != null)
             {
                 this.publishMessagesWithTimeoutDB.Clear();

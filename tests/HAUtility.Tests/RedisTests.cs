@@ -40,7 +40,8 @@ namespace HAUtility.Tests
                 Assert.Equal(ModuleStatus.Started, publisher.GetStatus);
                 Assert.True(publisher.Publish("ha-test-one", message));
                 Assert.False(publisher.Publish("ha-test-none", message));
-                Assert.True(publisher.PublishOnly("ha-test-none", message));
+                Assert.True(publisher.PublishOnly("ha-test-one", message));
+                Assert.False(publisher.PublishOnly("ha-test-none", message));
                 Assert.True(publisher.IsServerAlive("ha-test-none", message));
                 Assert.True(publisher.IsServerOnline());
                 Assert.False(new RedisPublisher(TestSupport.REDIS_HOST, TestSupport.FreePort(), errors.Enqueue).IsServerOnline());
@@ -79,6 +80,24 @@ namespace HAUtility.Tests
 
             consumer.Stop();
             Assert.True(TestSupport.WaitUntil(() => consumer.GetStatus == ModuleStatus.Stopped));
+
+            // A stopped consumer takes its subscription again and restarts.
+            consumer.AddSubscription<REDIS_MESSAGE>("ha-test-consumer", received.Enqueue);
+            consumer.Start();
+            Assert.True(TestSupport.WaitUntil(() => consumer.GetStatus == ModuleStatus.Started));
+            publisher.Start();
+            Assert.True(publisher.Publish("ha-test-consumer", sent));
+            publisher.Stop();
+            Assert.True(TestSupport.WaitUntil(() => received.Count == 2));
+            consumer.Stop();
+
+            // A server that can't be reached is reported, and leaves the consumer in Error.
+            ConcurrentQueue<ErrorInfo> errors = new ConcurrentQueue<ErrorInfo>();
+            RedisConsumer unreachable = new RedisConsumer(TestSupport.REDIS_HOST, TestSupport.FreePort(), errors.Enqueue);
+            unreachable.AddSubscription<REDIS_MESSAGE>("ha-test-consumer", m => { });
+            unreachable.Start();
+            Assert.True(TestSupport.WaitUntil(() => unreachable.GetStatus == ModuleStatus.Error, 15000));
+            Assert.Contains(errors, e => e.errorType == ERROR_CODE.ERROR_0020);
         }
 
         [Fact]
