@@ -85,6 +85,10 @@ namespace HAUtility.WebServiceClient
 		/// </summary>
 		/// <returns></returns>
 		private bool ReqSSMRegister() {
+			// SSMInit left no stub: no SSM address or port was given.
+			if(m_WebServiceStub == null) {
+				return false;
+			}
 
 			WebServiceStubDll.RegisterResStubModel rtnVal = new WebServiceStubDll.RegisterResStubModel();
 
@@ -181,10 +185,9 @@ namespace HAUtility.WebServiceClient
 			eventMessageModel.SourceType = 7000L;
 			eventMessageModel.SourceID = this.SSM_UID;
 			eventMessageModel.SourceParentID = this.SSM_PID;
-			DateTime now = DateTime.Now;
+			DateTime now = DateTime.UtcNow;
 			DateTime epochTime = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-			// Seconds since the Unix epoch, but the time is local, so the value is shifted by the
-			// local UTC offset.
+			// Seconds since the Unix epoch, both sides in UTC.
 			eventMessageModel.OccurrenceTime = Convert.ToInt64((now - epochTime).TotalSeconds);
 			WebServiceStubDll.HTTP_STATUS_CODE httpStatusCode;
 			try
@@ -277,7 +280,7 @@ namespace HAUtility.WebServiceClient
 
 		/// <summary>
 		/// Returns false and leaves m_WebServiceStub null when SSMIP is empty or the port is 0; the
-		/// constructor ignores that result, so later calls would throw.
+		/// constructor ignores that result, and later requests return false at registration.
 		/// </summary>
 		private bool SSMInit(
 			string HAIP,

@@ -18,8 +18,22 @@ namespace HAUtility.Tests
             {
                 WebServiceClientRequest client = new WebServiceClientRequest("127.0.0.1", 7676, "127.0.0.1", port);
 
-                Assert.True(client.ReqSSMEvent("7", "HAFailover", "server A is active"));
+                // The occurrence time is in UTC seconds, whatever the local time zone.
+                string zone = Environment.GetEnvironmentVariable("TZ");
+                Environment.SetEnvironmentVariable("TZ", "Asia/Seoul");
+                TimeZoneInfo.ClearCachedData();
+                try
+                {
+                    Assert.True(client.ReqSSMEvent("7", "HAFailover", "server A is active"));
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("TZ", zone);
+                    TimeZoneInfo.ClearCachedData();
+                }
                 var stored = ssm.Events.Single();
+                long utcSeconds = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+                Assert.InRange(stored.OccurrenceTime, utcSeconds - 60, utcSeconds + 60);
                 Assert.Equal(7L, stored.Type);
                 Assert.Equal("HAFailover", stored.Classification);
                 Assert.Equal("message", stored.Parameter.Single().Key);
