@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Xml;
 using System.Xml.Serialization;
 
 using HAUtility.DataDefinition;
@@ -31,6 +32,7 @@ namespace HAUtility.HAFileInterface
         private XmlSerializer _requestXmlSerializer;
         private XmlSerializer _responseXmlSerializer;
         private RequestFileInfo _lastRequestFileInfo = null;
+        private readonly object _lockLastRequest = new object();
         private OnFileMessage OnMessage;
 
         private string ConvertErrorcodeToString(ERROR_CODE errorCode) {
@@ -196,31 +198,41 @@ namespace HAUtility.HAFileInterface
                         // end triggers a new read.
                         File.Delete(e.FullPath);
                         
-                        //기존에 Message를 받은 적이 없으면
-                        if (_lastRequestFileInfo == null) {
-                            _lastRequestFileInfo = new RequestFileInfo(e.Name, data);
-                            if (OnMessage != null) { OnMessage(_lastRequestFileInfo); }
-                        }
-                        //기존에 Message를 받았으면 reqID를 비교해서, 다른 Message면 전송해준다.
-                        else if (_haType == HA_SERVICE_TYPE.SERVER_SERVICE)
+                        // The watchers of several request files raise events on their own threads,
+                        // so the last request is compared and replaced under a lock.
+                        lock (_lockLastRequest)
                         {
-                            if (((FileMessage.RequestToServer)_lastRequestFileInfo.Data).ID != ((FileMessage.RequestToServer)data).ID)
-                            {
-                                // The same RequestFileInfo instance is reused and changed in
-                                // place, so a handler that keeps a reference sees later requests.
-                                _lastRequestFileInfo.FileName = e.Name;
-                                _lastRequestFileInfo.Data = data;
+                            //기존에 Message를 받은 적이 없으면
+                            if (_lastRequestFileInfo == null) {
+                                _lastRequestFileInfo = new RequestFileInfo(e.Name, data);
                                 if (OnMessage != null) { OnMessage(_lastRequestFileInfo); }
                             }
-                        }
-                        else {
-                            if (((FileMessage.RequestToClient)_lastRequestFileInfo.Data).ID != ((FileMessage.RequestToClient)data).ID) {
-                                _lastRequestFileInfo.FileName = e.Name;
-                                _lastRequestFileInfo.Data = data;
-                                if (OnMessage != null) { OnMessage(_lastRequestFileInfo); }
+                            //기존에 Message를 받았으면 reqID를 비교해서, 다른 Message면 전송해준다.
+                            else if (_haType == HA_SERVICE_TYPE.SERVER_SERVICE)
+                            {
+                                if (((FileMessage.RequestToServer)_lastRequestFileInfo.Data).ID != ((FileMessage.RequestToServer)data).ID)
+                                {
+                                    // The same RequestFileInfo instance is reused and changed in
+                                    // place, so a handler that keeps a reference sees later requests.
+                                    _lastRequestFileInfo.FileName = e.Name;
+                                    _lastRequestFileInfo.Data = data;
+                                    if (OnMessage != null) { OnMessage(_lastRequestFileInfo); }
+                                }
+                            }
+                            else {
+                                if (((FileMessage.RequestToClient)_lastRequestFileInfo.Data).ID != ((FileMessage.RequestToClient)data).ID) {
+                                    _lastRequestFileInfo.FileName = e.Name;
+                                    _lastRequestFileInfo.Data = data;
+                                    if (OnMessage != null) { OnMessage(_lastRequestFileInfo); }
+                                }
                             }
                         }
                     }
+                }
+                catch (InvalidOperationException ex) when (ex.InnerException is XmlException)
+                {
+                    // Not yet a whole XML document: the front end is still writing, and its next
+                    // write raises another Changed event. The file is left as it is.
                 }
                 catch (Exception)
                 {

@@ -82,6 +82,20 @@ namespace HAUtility.Tests
                 Thread.Sleep(300);
                 Assert.Single(messages);
 
+                // A request written in two parts is read once it is whole.
+                object next = server ? (object)new RequestToServer { ID = 18, RequestType = FileRequestType.ENABLE } : new RequestToClient { ID = 18, RequestType = FileRequestType.ENABLE };
+                MemoryStream document = new MemoryStream();
+                new XmlSerializer(next.GetType()).Serialize(document, next);
+                using (FileStream file = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.ReadWrite))
+                {
+                    file.Write(document.ToArray(), 0, 40);
+                    file.Flush();
+                    Thread.Sleep(500);
+                    file.Write(document.ToArray(), 40, (int)document.Length - 40);
+                }
+                Assert.True(TestSupport.WaitUntil(() => messages.Count == 2 && !File.Exists(path)));
+                Assert.Equal(18UL, server ? ((RequestToServer)messages.Last().Data).ID : ((RequestToClient)messages.Last().Data).ID);
+
                 string responsePath = Path.Combine(HAEnvironment.FILE_INTERFACE_FOLDER_PATH, responseName);
                 File.Delete(responsePath);
                 Write(requestName, "<NotARequest/>");
