@@ -704,9 +704,10 @@ namespace HAUtility.Configuration
             if (e.FullPath != null && e.FullPath == HAEnvironment.CLIENT_CONFIGURATION_PATH)
             {
                 log.Debug(String.Format("[ClientConfigurationHandler] ConfigFileChanged : HAClient.ini Changed - {0}", e.ChangeType));
-                if (FileChangedHandler != null)                
+                ConfigFileChangedEventHandler handler = FileChangedHandler;
+                if (handler != null)                
                 {
-                    FileChangedHandler(e.ChangeType);
+                    handler(e.ChangeType);
                 }
             }
         }
