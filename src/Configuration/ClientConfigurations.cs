@@ -383,8 +383,8 @@ namespace HAUtility.Configuration
             TargetAddress1 = configData.TargetAddress1;
             TargetAddress2 = configData.TargetAddress2;
 
-            TargetSubnet1 = (configData.TargetSubnet1 == null) ? "255.255.255.0" : configData.TargetSubnet1;
-            TargetSubnet2 = (configData.TargetSubnet2 == null) ? "255.255.255.0" : configData.TargetSubnet2;
+            TargetSubnet1 = (configData.TargetSubnet1 == null) ? DefaultClientConfig.TARGET_SUBNET : configData.TargetSubnet1;
+            TargetSubnet2 = (configData.TargetSubnet2 == null) ? DefaultClientConfig.TARGET_SUBNET : configData.TargetSubnet2;
 
             ServerAddress = configData.ServerAddress;
             ServerPort = configData.ServerPort;

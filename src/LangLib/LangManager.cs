@@ -53,8 +53,8 @@ namespace HAUtility.LangLib
         {
             if (string.IsNullOrEmpty(MultilingualOperation.Language) || string.IsNullOrEmpty(currentLanguage))
             {
-                MultilingualOperation.Language = "English";
-                currentLanguage = "English";
+                MultilingualOperation.Language = DefaultClientConfig.LANGUAGE;
+                currentLanguage = DefaultClientConfig.LANGUAGE;
             }
 
             return MultilingualOperation.GetText(textID);

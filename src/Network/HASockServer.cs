@@ -58,9 +58,9 @@ namespace HAUtility.Network
 			// Otherwise restarting would fail with the address already in use.
 			StopServer();
 
-            // With no port given here or to the constructor, the fixed port 7676 is used.
+            // With no port given here or to the constructor, the default server port is used.
             if (nPort == 0 && m_nPort == 0)
-                nPort = 7676;
+                nPort = DefaultServerConfig.SERVER_PORT;
             if (nPort != 0)
 			    m_nPort = nPort;
 

@@ -206,7 +206,7 @@ namespace HAUtility.Redis {
 				if(this.Status != ModuleStatus.Started)
 				{
 					log.Debug("[RedisPublisher] Publish : RedisPublisher is not started, End Publish ");
-					this.OnErrorStatus(new ErrorInfo(ERROR_CODE.ERROR_0006, ErrorMessageType.STRING, LangManager.TransLanguage(1006)));
+					this.OnErrorStatus(new ErrorInfo(ERROR_CODE.ERROR_0006, ErrorMessageType.STRING, LangManager.TransLanguage((int)ERROR_CODE.ERROR_0006)));
 					return false;
 				}
 

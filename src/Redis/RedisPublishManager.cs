@@ -147,7 +147,7 @@ namespace HAUtility.Redis
 
             if (this.MessageManageTimer != null) {
                 // Halt the timer before disposing it so no further callbacks are queued.
-                this.MessageManageTimer.Change(-1, -1);
+                this.MessageManageTimer.Change(Timeout.Infinite, Timeout.Infinite);
                 if (this.MessageManageTimer != null) { MessageManageTimer.Dispose(); MessageManageTimer = null; }
             }
 
@@ -177,7 +177,7 @@ namespace HAUtility.Redis
                 if (status2Check == ModuleStatus.Stopped && this.redisPublisher == null) {
                     Status = ModuleStatus.Stopped;
                     if (CheckModulesStatusTimer != null) {
-                        CheckModulesStatusTimer.Change(-1, -1);
+                        CheckModulesStatusTimer.Change(Timeout.Infinite, Timeout.Infinite);
                         CheckModulesStatusTimer.Dispose();
                         CheckModulesStatusTimer = null;
                     }
@@ -188,7 +188,7 @@ namespace HAUtility.Redis
                     Status = status2Check;
                     log.Debug(string.Format("[RedisPublishManager] CheckModulesStatus : Modules Status Changed - {0}", status2Check));
                     if (CheckModulesStatusTimer != null) {
-                        CheckModulesStatusTimer.Change(-1, -1);
+                        CheckModulesStatusTimer.Change(Timeout.Infinite, Timeout.Infinite);
                         CheckModulesStatusTimer.Dispose();
                         CheckModulesStatusTimer = null;
                     }
@@ -211,7 +211,7 @@ namespace HAUtility.Redis
                         {
                             this.errorCallback(new ErrorInfo(ERROR_CODE.ERROR_0005, ErrorMessageType.STRING, strState));
                         }
-                        CheckModulesStatusTimer.Change(-1, -1);
+                        CheckModulesStatusTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     }
                 }
             }

@@ -94,7 +94,7 @@ namespace HAUtility.WebServiceClient
 
 			WebServiceStubDll.ComponentStubModel compStubModel = new WebServiceStubDll.ComponentStubModel();
 			// Component OID; SSMInit passes the same value to the stub.
-			compStubModel.oid = "00A166B244C322D4E5F6";
+			compStubModel.oid = DefaultServerConfig.OID_SSM_EVENT;
 			string strReq = "";
 			string strRes = "";
 			WebServiceStubDll.HTTP_STATUS_CODE httpStatusCode = m_WebServiceStub.POST_COMPONENT_STATUS(compStubModel, ref rtnVal, ref strReq, ref strRes);
@@ -294,7 +294,7 @@ namespace HAUtility.WebServiceClient
 			}
 			try
 			{
-				this.m_WebServiceStub = new WebServiceStubDll.WebServiceStub(SSMIP, SSMPort.ToString(), null, "00A166B244C322D4E5F6", false);
+				this.m_WebServiceStub = new WebServiceStubDll.WebServiceStub(SSMIP, SSMPort.ToString(), null, DefaultServerConfig.OID_SSM_EVENT, false);
 				this.HA_IP = HAIP;
 				this.HA_Port = HAPort;
 				this.SSM_IP = SSMIP;
