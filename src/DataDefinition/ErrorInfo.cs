@@ -17,8 +17,7 @@ namespace HAUtility.DataDefinition
 
         public string GetErrorMessage()
         {
-            string msg = null;
-            msg = "ERR_METHOD[" + _errorMethod + "] ERR[" + LangManager.TransLanguage((int)errorType) + "]";
+            string msg = "ERR_METHOD[" + _errorMethod + "] ERR[" + LangManager.TransLanguage((int)errorType) + "]";
             switch (errorMessageType)
             {
                 case ErrorMessageType.STRING:
@@ -88,14 +87,10 @@ namespace HAUtility.DataDefinition
 
         private static string GetCaller()
         {
-            string result = null;
-
             StackTrace ss = new StackTrace();  // 내부 엑세스
             StackFrame sf = ss.GetFrame(2);
             MethodBase mb = sf.GetMethod();
-            result = mb.ReflectedType.FullName + "." + mb.Name;
-
-            return result;
+            return mb.ReflectedType.FullName + "." + mb.Name;
         }
     }
 }

@@ -27,10 +27,8 @@ namespace HAUtility.Encryption
             crypt.Padding = PaddingMode.PKCS7;
 
             //키 값 설정
-            byte[] iv = new byte[16];
-            crypt.IV = iv;
-            var enc = Encoding.UTF8.GetBytes(key);
-            crypt.Key = enc;
+            crypt.IV = new byte[16];
+            crypt.Key = Encoding.UTF8.GetBytes(key);
 
             //암호화 객체 생성
             ICryptoTransform encryptor = crypt.CreateEncryptor(crypt.Key, crypt.IV);
@@ -50,10 +48,9 @@ namespace HAUtility.Encryption
                     xBuff = ms.ToArray();
                 }
 
-                string Output = Convert.ToBase64String(xBuff);
-                return Output;
+                return Convert.ToBase64String(xBuff);
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 return null;
             }
@@ -74,10 +71,8 @@ namespace HAUtility.Encryption
             crypt.Padding = PaddingMode.PKCS7;
 
             //키 값 설정
-            byte[] iv = new byte[16];
-            crypt.IV = iv;
-            var enc = Encoding.UTF8.GetBytes(key);
-            crypt.Key = enc;
+            crypt.IV = new byte[16];
+            crypt.Key = Encoding.UTF8.GetBytes(key);
 
             ICryptoTransform encryptor = crypt.CreateDecryptor();
 
@@ -94,10 +89,9 @@ namespace HAUtility.Encryption
                     xBuff = ms.ToArray();
                 }
 
-                string Output = Encoding.UTF8.GetString(xBuff);
-                return Output;
+                return Encoding.UTF8.GetString(xBuff);
             }
-            catch(Exception e)
+            catch(Exception)
             {
                 return null;
             }

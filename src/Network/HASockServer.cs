@@ -116,17 +116,16 @@ namespace HAUtility.Network
 		{
 			// Get the listener that handles the client request.
 			TcpListener listener = (TcpListener)ar.AsyncState;
-			HASockServer serverSocket = this;
 			if (listener == null) return;
 
 			string strClientID = null;
 
-			lock (serverSocket.m_lock)
+			lock (m_lock)
 			{
                 // StopServer clears or closes the listener, but a pending accept still completes.
                 // A null, unbound or replaced listener is treated as shutdown, and no new accept is
                 // started on it.
-                if (serverSocket.m_tcpListener != listener || listener.Server == null || !listener.Server.IsBound)
+                if (m_tcpListener != listener || listener.Server == null || !listener.Server.IsBound)
                 {
                     Console.WriteLine("Client disconnected completed");
 					if (OnDisconnected != null)

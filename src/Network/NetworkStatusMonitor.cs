@@ -70,10 +70,6 @@ namespace HAUtility.Network
                                 isNICMonitorThreadStart = true;
                             }
                         }
-                        else
-                        {                        
-                            Exception keyListParamNullExcption = new Exception("StartNICMonitorThread Failed - Parameter is Null");                        
-                        }
                     }
                     else
                     {

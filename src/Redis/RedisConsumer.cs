@@ -230,7 +230,7 @@ namespace HAUtility.Redis
             {
                 object deserializedMessage = TypeSerializer.DeserializeFromString(message, messageType);
 
-                if (deserializedMessage != null && (T)deserializedMessage is T)
+                if (deserializedMessage != null && deserializedMessage is T)
                 {
                     messageCallback.Invoke((T)deserializedMessage);
                 }

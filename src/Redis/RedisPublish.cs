@@ -185,7 +185,7 @@ namespace HAUtility.Redis {
 
 				try
 				{	
-					return this.publisher.PublishMessage(channel, TypeSerializer.SerializeToString<T>(message)) > 0 ? true : false;
+					return this.publisher.PublishMessage(channel, TypeSerializer.SerializeToString<T>(message)) > 0;
 				}
 				catch(Exception e)
 				{
@@ -212,7 +212,7 @@ namespace HAUtility.Redis {
 
 				try
 				{
-					return this.publisher.PublishMessage(channel, TypeSerializer.SerializeToString<T>(message)) == 1 ? true : false;
+					return this.publisher.PublishMessage(channel, TypeSerializer.SerializeToString<T>(message)) == 1;
 				}
 				catch(Exception e)
 				{
