@@ -168,8 +168,7 @@ namespace HAUtility.WebServiceClient
 			eventMessageModel.Operation = 161L;
 			// eventType must parse as a 32-bit integer; Convert.ToInt32 throws otherwise, and this
 			// happens outside the try below.
-			long eventTypeId = Convert.ToInt32(eventType);
-			eventMessageModel.Type = eventTypeId;
+			eventMessageModel.Type = Convert.ToInt32(eventType);
 			eventMessageModel.Classification = eventName;
 			WebServiceStubDll.EvtMsgParam item = new WebServiceStubDll.EvtMsgParam
 			{
@@ -177,10 +176,6 @@ namespace HAUtility.WebServiceClient
 				Value = eventMessage
 			};
 			eventMessageModel.Parameter.Add(item);
-			// eventMetaInfo is built but never attached to the event model.
-			DllWebService.EventMetaInfo eventMetaInfo = new DllWebService.EventMetaInfo(){
-				Message = eventMessage
-			};
 			eventMessageModel.Status = 2L;
 			eventMessageModel.SourceType = 7000L;
 			eventMessageModel.SourceID = this.SSM_UID;
