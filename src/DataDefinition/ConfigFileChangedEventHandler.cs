@@ -6,5 +6,5 @@ namespace HAUtility.DataDefinition
     /// Signature for notifying that the watched configuration file changed, passing the kind of
     /// change.
     /// </summary>
-    public delegate void ConfigFileChangedEventHandler(WatcherChangeTypes chageType);
+    public delegate void ConfigFileChangedEventHandler(WatcherChangeTypes changeType);
 }

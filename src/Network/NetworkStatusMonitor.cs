@@ -132,7 +132,7 @@ namespace HAUtility.Network
             Dictionary<string, NetworkConfigurator.NIC_STATUS> backupNICStatusList = new Dictionary<string, NetworkConfigurator.NIC_STATUS>();
             Dictionary<string, NetworkConfigurator.NIC_STATUS> tempNICStatusList = new Dictionary<string, NetworkConfigurator.NIC_STATUS>();
 
-            #region Precondition : Initailize backupNICPropertyList
+            #region Precondition : Initialize backupNICStatusList
             // The first snapshot becomes the baseline, so a status already present at start is
             // never reported.
             foreach (string key in arrNICKey)

@@ -32,11 +32,11 @@ namespace HAUtility.WebServiceClient
 
                 xs.Serialize(ms, obj);
 
-                byte[] btyes = new byte[ms.Length];
+                byte[] bytes = new byte[ms.Length];
                 ms.Position = 0;
-                ms.Read(btyes, 0, (int)ms.Length);
+                ms.Read(bytes, 0, (int)ms.Length);
 
-                return btyes;
+                return bytes;
 
             }
             catch
